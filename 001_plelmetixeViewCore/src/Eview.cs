@@ -402,4 +402,8 @@ namespace pl.elmetix.eViewCore
         public int Total { get; set; }
         public List<EViewApiAdminUserDto> Users { get; set; } = new();
     }
+
+    public sealed class EViewApiAdminUserDto
+    {
+    }
 }

@@ -340,6 +340,16 @@ namespace pl.elmetix.MyDeskViewerIns
         };
 
         /// <summary>
+        /// Adds each table of InstallerAdditionalTranslations that _texts lacks, so those codes
+        /// become selectable and their missing keys fall back to English.
+        /// </summary>
+        static InstallerLocalization()
+        {
+            foreach (var (code, texts) in InstallerAdditionalTranslations.GetTranslations())
+                _texts.TryAdd(code, texts);
+        }
+
+        /// <summary>
         /// The backing array is exposed only through a read-only list interface.
         /// </summary>
         public static IReadOnlyList<InstallerLanguageOption> Languages => _languages;
@@ -511,7 +521,7 @@ namespace pl.elmetix.MyDeskViewerIns
             if (dash > 0)
                 value = value[..dash];
 
-            // Any code without a text table, such as "es", becomes "en". This keeps CurrentCode
+            // Any code without a text table, such as "xx", becomes "en". This keeps CurrentCode
             // limited to the keys of _texts.
             return _texts.ContainsKey(value) ? value : "en";
         }
