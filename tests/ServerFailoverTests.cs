@@ -10,9 +10,9 @@ namespace eViewTests;
 /// </summary>
 public class ServerFailoverTests
 {
-	private static TcpListener StartListener(out int port)
+	private static TcpListener StartListener(out int port, IPAddress? address = null)
 	{
-		TcpListener listener = new(IPAddress.Loopback, 0);
+		TcpListener listener = new(address ?? IPAddress.Loopback, 0);
 		listener.Start();
 		port = ((IPEndPoint)listener.LocalEndpoint).Port;
 		return listener;
@@ -23,9 +23,12 @@ public class ServerFailoverTests
 	{
 		secData.eViewServerIP = "127.0.0.1";
 		TcpListener listener = StartListener(out int port);
+		TcpListener unmanaged = StartListener(out int unmanagedPort, IPAddress.Parse("127.0.0.2"));
 		try
 		{
 			using TcpClient client = await EViewServerFailover.ConnectTcpAsync(EViewServerFailover.Dns1, port, CancellationToken.None);
+			// A later connection to an unmanaged host does not change the managed server address.
+			using TcpClient other = await EViewServerFailover.ConnectTcpAsync("127.0.0.2", unmanagedPort, CancellationToken.None);
 
 			Assert.Equal(IPAddress.Loopback, ((IPEndPoint)client.Client.RemoteEndPoint!).Address);
 			Assert.Equal(IPAddress.Loopback, await EViewServerFailover.ResolveServerAddressAsync(EViewServerFailover.Dns2));
@@ -33,6 +36,7 @@ public class ServerFailoverTests
 		finally
 		{
 			listener.Stop();
+			unmanaged.Stop();
 		}
 	}
 

@@ -239,11 +239,13 @@ namespace pl.elmetix.eViewCore
                         false
                     );
 
-                    // The elevated copy is expected to route this argument to
-                    // HandleRuntimeInstallCommandLineAsync.
+                    // The elevated copy is expected to route these arguments to
+                    // HandleRuntimeInstallCommandLineAsync, which keeps the exact-version requirement.
                     var restartedAsAdmin =
                         RestartCurrentProcessAsAdmin(
-                            "--install-dotnet-runtime"
+                            requireExact827
+                                ? "--install-dotnet-runtime --require-exact-runtime"
+                                : "--install-dotnet-runtime"
                         );
 
                     if (!restartedAsAdmin)
@@ -408,7 +410,10 @@ namespace pl.elmetix.eViewCore
 
             var ok =
                 await EnsureWindowsDesktopRuntime8Async(
-                    requireExact827: false,
+                    requireExact827: commandLineArgs.Contains(
+                        "--require-exact-runtime",
+                        StringComparer.OrdinalIgnoreCase
+                    ),
                     restartAsAdminIfNeeded: false,
                     from: from
                 );

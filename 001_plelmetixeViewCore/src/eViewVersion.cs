@@ -11,8 +11,9 @@ public static class eViewVersion
 	{
 		version = new Version(0, 0, 0, 0);
 		string first = GetNumericPrefix(text);
+		// A single whole number such as "5" is read as "5.0", since Version needs two parts.
 		if (first.Length == 0 ||
-			!Version.TryParse(first, out Version? parsed) ||
+			!Version.TryParse(first.Contains('.') ? first : first + ".0", out Version? parsed) ||
 			parsed is null)
 		{
 			return false;

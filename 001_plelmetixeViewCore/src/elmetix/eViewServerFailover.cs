@@ -50,9 +50,12 @@ public static class EViewServerFailover
 						await tcp.ConnectAsync(address, port, attempt.Token).ConfigureAwait(false);
 						tcp.NoDelay = true;
 
-						// Recorded so ResolveServerAddressAsync can return the address that last
-						// worked without resolving again.
-						Volatile.Write(ref _lastConnectedAddress, address.ToString());
+						// Recorded for managed hosts only, so ResolveServerAddressAsync can return the
+						// server address that last worked without resolving again.
+						if (IsManagedHost(requestedHost))
+						{
+							Volatile.Write(ref _lastConnectedAddress, address.ToString());
+						}
 						return tcp;
 					}
 					catch (Exception ex) when (!ct.IsCancellationRequested && IsConnectionFailure(ex))
