@@ -65,8 +65,7 @@ namespace pl.elmetix.MyDeskViewerIns
                 // completed task.
                 _ = InstallerFileLog.LogAsync(elogPrefix, nameof(OnStartup), "FATAL startup exception: " + ex);
                 MessageBox.Show(ex.ToString(), InstallerLocalization.T("StartupErrorTitle"), MessageBoxButton.OK, MessageBoxImage.Error);
-                // 99 matches InstallerExitCodes.MiscellaneousFailure.
-                Shutdown(99);
+                Shutdown(InstallerExitCodes.MiscellaneousFailure);
             }
         }
 
@@ -87,10 +86,10 @@ namespace pl.elmetix.MyDeskViewerIns
                     MessageBox.Show(args.Exception.ToString(), InstallerLocalization.T("InstallerErrorTitle"), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 catch { }
-                // Marking it handled keeps WPF from crashing the process, and Shutdown(99) exits
-                // with the catch-all code instead.
+                // Marking it handled keeps WPF from crashing the process, and Shutdown exits with
+                // the catch-all code instead.
                 args.Handled = true;
-                Shutdown(99);
+                Shutdown(InstallerExitCodes.MiscellaneousFailure);
             };
 
             // Log only: this event cannot keep the process alive.

@@ -177,7 +177,7 @@ namespace pl.elmetix.eViewCore
 
                 // Backward-compatible path: legacy metadata has
                 // no updateType. Keep only for the default preference.
-                if (updateType == 0)
+                if (updateType == eViewUpdatePreference.Default)
                 {
                     byte[] legacyCanonical = CanonicalMetadata(
                         channel,
@@ -247,7 +247,7 @@ namespace pl.elmetix.eViewCore
             // produces a legacy signature.
             updateType = eViewUpdatePreference.Normalize(updateType);
 
-            if (updateType == 0)
+            if (updateType == eViewUpdatePreference.Default)
             {
                 return SignMetadataBase64(
                     privateKey,
