@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
@@ -72,10 +71,7 @@ namespace pl.elmetix.eViewCore
                 if (!Directory.Exists(runtimeRootPath))
                     return false;
 
-                var runtimeDirectories =
-                    Directory.GetDirectories(runtimeRootPath);
-
-                foreach (var runtimeDirectory in runtimeDirectories)
+                foreach (var runtimeDirectory in Directory.GetDirectories(runtimeRootPath))
                 {
                     var versionText =
                         Path.GetFileName(runtimeDirectory);
@@ -435,14 +431,11 @@ namespace pl.elmetix.eViewCore
             [CallerMemberName] string from = ""
         )
         {
-            var commonAppDataPath =
-                Environment.GetFolderPath(
-                    Environment.SpecialFolder.CommonApplicationData
-                );
-
             var installerDirectoryPath =
                 Path.Combine(
-                    commonAppDataPath,
+                    Environment.GetFolderPath(
+                        Environment.SpecialFolder.CommonApplicationData
+                    ),
                     "elmetix.pl",
                     "eView",
                     "installers"
@@ -462,16 +455,13 @@ namespace pl.elmetix.eViewCore
             // check, so a truncated or tampered cache is replaced.
             if (IsValidRuntimeInstallerFile(installerPath))
             {
-                var existingInfo =
-                    new FileInfo(installerPath);
-
                 await global::elmetix.elog.log(
                     LogPrefix,
                     from,
                     "Runtime installer already exists: "
                     + installerPath
                     + ", size="
-                    + existingInfo.Length,
+                    + new FileInfo(installerPath).Length,
                     false
                 );
 
@@ -523,9 +513,6 @@ namespace pl.elmetix.eViewCore
                         installerPath
                     );
 
-                    var downloadedInfo =
-                        new FileInfo(installerPath);
-
                     await global::elmetix.elog.log(
                         LogPrefix,
                         from,
@@ -534,7 +521,7 @@ namespace pl.elmetix.eViewCore
                         + ", path="
                         + installerPath
                         + ", size="
-                        + downloadedInfo.Length,
+                        + new FileInfo(installerPath).Length,
                         false
                     );
 
@@ -645,12 +632,9 @@ namespace pl.elmetix.eViewCore
                 if (!File.Exists(filePath))
                     return false;
 
-                var fileInfo =
-                    new FileInfo(filePath);
-
                 // For example, an HTML error page or a truncated download of a few KB is rejected
                 // here, before any signature work.
-                if (fileInfo.Length <= 10 * 1024 * 1024)
+                if (new FileInfo(filePath).Length <= 10 * 1024 * 1024)
                     return false;
 
                 using (var stream =
@@ -695,12 +679,7 @@ namespace pl.elmetix.eViewCore
             string filePath
         )
         {
-            var contentType =
-                X509Certificate2.GetCertContentType(
-                    filePath
-                );
-
-            if (contentType != X509ContentType.Authenticode)
+            if (X509Certificate2.GetCertContentType(filePath) != X509ContentType.Authenticode)
             {
                 throw new CryptographicException(
                     "The file does not contain an Authenticode signature."
@@ -751,14 +730,7 @@ namespace pl.elmetix.eViewCore
                         fileInfoBuffer
                     );
 
-                var result =
-                    WinVerifyTrust(
-                        IntPtr.Zero,
-                        actionId,
-                        ref trustData
-                    );
-
-                return result == 0;
+                return WinVerifyTrust(IntPtr.Zero, actionId, ref trustData) == 0;
             }
             finally
             {
@@ -1053,10 +1025,7 @@ namespace pl.elmetix.eViewCore
                 using var identity =
                     WindowsIdentity.GetCurrent();
 
-                var principal =
-                    new WindowsPrincipal(identity);
-
-                return principal.IsInRole(
+                return new WindowsPrincipal(identity).IsInRole(
                     WindowsBuiltInRole.Administrator
                 );
             }

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Sockets;
 using elmetix;
 
@@ -13,7 +12,7 @@ if (args.Length != 2 || !int.TryParse(args[1], out int port))
 try
 {
 	using TcpClient client = await EViewServerFailover.ConnectTcpAsync(args[0], port, CancellationToken.None);
-	Console.WriteLine("Connected to " + (IPEndPoint)client.Client.RemoteEndPoint!);
+	Console.WriteLine("Connected to " + client.Client.RemoteEndPoint);
 	return 0;
 }
 catch (IOException ex)
