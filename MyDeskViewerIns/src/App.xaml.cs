@@ -1,15 +1,8 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.CodeDom.Compiler;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Security;
-using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 using pl.elmetix.eViewCore;
 
 namespace pl.elmetix.MyDeskViewerIns

@@ -1,5 +1,3 @@
-using pl.elmetix.eViewCore;
-
 namespace pl.elmetix.MyDeskViewerIns
 {
     internal sealed record InstallerLanguageOption(string Code, string DisplayName)
